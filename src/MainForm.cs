@@ -33,7 +33,8 @@ namespace EgDDEsvr
             {
                 MessageBox.Show(string.Format("Failed: initial {0}. {1} (0x{2})", ServName, ret.ToString(), ret.ToString("X8")), ServName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // The exit code is 0 even when initialization fails; the failure is shown only in
-                // the message box.
+                // the message box. The tray icon is hidden first, as in Stop.
+                notifyIcon1.Visible = false;
                 Environment.Exit(0);
                 return;
             }
@@ -58,6 +59,9 @@ namespace EgDDEsvr
             {
                 m_DDESvr.End();
                 EgProc.KillService();
+                // Under Mono the process does not end while the tray icon is still shown; the
+                // icon is hidden on the form's own thread, since Stop runs on the mailbox thread.
+                Invoke(new MethodInvoker(() => notifyIcon1.Visible = false));
                 // Exit is needed here because FormClosing cancels every close, so the form never
                 // closes by itself.
                 Environment.Exit(0);
@@ -74,7 +78,7 @@ namespace EgDDEsvr
             {
                 // Closing is turned into a shutdown message to this service's own mailbox, and
                 // shutdown then reaches Stop through the callback.
-                EgProc.SendMyMbox((long)EDGECONST.EG_SYSTEM_STATUS.EG_SYSTEM_SHUTDOWN);
+                EgProc.SendMyMbox((int)EDGECONST.EG_SYSTEM_STATUS.EG_SYSTEM_SHUTDOWN);
                 e.Cancel = true;
             }
             catch (Exception)

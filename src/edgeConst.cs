@@ -13,6 +13,22 @@ namespace EgDDEsvr
         public const byte SERVICE_UP = 1;
         public const byte SERVICE_DOWN = 0;
 
+        // The state before start-up, apart from SERVICE_UP and SERVICE_DOWN.
+        public enum EG_PROC_STATUS
+        {
+            EG_PROC_INIT = 2
+        }
+        // The platform's stop message (101), which edgeCode.MsgHandler handles.
+        public enum EG_SYSTEM_STATUS
+        {
+            EG_SYSTEM_SHUTDOWN = 0x65
+        }
+        // The DDE server could not start; in the ERR_EGDDESVR_ scheme below.
+        public enum EG_DDE_RET_CD
+        {
+            EG_DDE_RET_ERROR_OCCURED = (0x02 << 24) | 0x0005
+        }
+
 
         public const string DEFAULT_TOPICNAME = "TagValue";
         /// <summary>
