@@ -190,7 +190,7 @@ namespace EgDDEsvr.Tests
                 s.Server.DdeCliInfo.Clear();
                 Assert.Equal("NO", client.Call("ADVISE PLANT.Count"));
                 Assert.Equal("OK " + EDGECONST.ERR_EGDDESVR_CLIENT_NOINFO, client.Call(lastErr));
-                Assert.Same(RequestResultOf(s, 2), NDde.Server.RequestResult.NotProcessed);
+                Assert.Same(NDde.Server.RequestResult.NotProcessed, new FormatProbe(s.Eg).Request(2));
                 Assert.Equal(EDGECONST.ERR_EGDDESVR_FORMAT, s.Eg.MyTags.DdeLastErr);
             }
         }
@@ -226,11 +226,6 @@ namespace EgDDEsvr.Tests
                 Assert.False(s.Server.IsRegistered);
                 Assert.Null(client.ReadLine());
             }
-        }
-
-        private static NDde.Server.RequestResult RequestResultOf(TestService s, int format)
-        {
-            return new FormatProbe(s.Eg).Request(format);
         }
 
         /// <summary>
