@@ -336,6 +336,7 @@ namespace EgDDEsvr
             try
             {
                 Register();
+                IntervalState(true);
                 return IsRegistered;
             }
             catch (Exception)
@@ -348,14 +349,17 @@ namespace EgDDEsvr
             try
             {
                 Unregister();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
                 // The timer is stopped after unregistering, and both maps are cleared so a later
                 // Start begins with no clients or subscriptions.
                 IntervalState(false);
                 DdeCliInfo.Clear();
                 AdviseTags.Clear();
-            }
-            catch (Exception)
-            {
             }
         }
 
@@ -377,7 +381,8 @@ namespace EgDDEsvr
         private void IntervalState(Boolean state)
         {
             if (_AdviseLoopTimer != null)
-                _AdviseLoopTimer.Enabled = state;
+                lock (_AdviseLoopTimer)
+                    _AdviseLoopTimer.Enabled = state;
         }
 
         private void OnTimerElapsed(object sender, ElapsedEventArgs args)
@@ -390,7 +395,7 @@ namespace EgDDEsvr
                     return;
 
                 // Disabling the timer for the whole pass stops a slow pass from overlapping the
-                // next Elapsed event; it is re-enabled after the catch.
+                // next Elapsed event; it is re-enabled after the catch while still registered.
                 _AdviseLoopTimer.Enabled = false;
                 System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                 sw.Start();
@@ -423,7 +428,9 @@ namespace EgDDEsvr
             {
                 RTedge.edge_FW._PrintSysLog(EgProc.EGCONST.SERVICENAME, RTedge.edge_FW.EG_LOG_ERR, "OnTimerElapsed() Error!!  " + exp.Message);
             }
-            _AdviseLoopTimer.Enabled = true;
+            lock (_AdviseLoopTimer)
+                if (IsRegistered)
+                    _AdviseLoopTimer.Enabled = true;
         }
 
         private void AddCliInfo(DdeConversation conversation)

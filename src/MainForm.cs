@@ -62,14 +62,14 @@ namespace EgDDEsvr
                 // Under Mono the process does not end while the tray icon is still shown; the
                 // icon is hidden on the form's own thread, since Stop runs on the mailbox thread.
                 Invoke(new MethodInvoker(() => notifyIcon1.Visible = false));
-                // Exit is needed here because FormClosing cancels every close, so the form never
-                // closes by itself.
-                Environment.Exit(0);
             }
             catch (Exception exp)
             {
                 EgProc.LOG(MethodBase.GetCurrentMethod().Name + " : " + exp.Message);
             }
+            // Exit is needed here, even after an error, because FormClosing cancels every close,
+            // so the form never closes by itself.
+            Environment.Exit(0);
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)

@@ -76,7 +76,9 @@ namespace EgDDEsvr
             }
             finally
             {
-                ((System.Timers.Timer)source).Start();
+                lock (WMLOCK)
+                    if (MyTags.Run)
+                        ((System.Timers.Timer)source).Start();
             }
         }
 
@@ -322,7 +324,8 @@ namespace EgDDEsvr
                 // write after finalize.
                 EGAPI.EgFinalize();
                 //stop timer
-                ServiceIndLiveTimer.Stop();
+                lock (WMLOCK)
+                    ServiceIndLiveTimer.Stop();
                 return 0;
 
             }

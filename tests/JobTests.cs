@@ -139,6 +139,17 @@ namespace EgDDEsvr.Tests
                 Thread.Sleep(400);
                 Assert.Equal("OK 44", client.Call("REQUEST PLANT.Count"));
                 Assert.Empty(client.Data);
+
+                // A server ended and started again pushes changes to its new subscribers too.
+                s.Server.End();
+                Assert.True(s.Server.Start());
+                using (DdeClient again = s.Connect())
+                {
+                    Assert.Equal("OK", again.Call("ADVISE PLANT.Count"));
+                    Assert.Equal("DATA PLANT.Count 44", again.ReadLine());
+                    s.Eg.EGAPI.EgTagWrite("PLANT.Count", 45);
+                    Assert.Equal("DATA PLANT.Count 45", again.ReadLine());
+                }
             }
         }
 
