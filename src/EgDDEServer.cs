@@ -92,7 +92,7 @@ namespace EgDDEsvr
                 // OnDisconnect would have no entry from which to release them.
                 if (!DdeCliInfo.ContainsKey(conversation.Handle))
                 {
-                    EgProc.MyTags.SetLastError(0x02000006);
+                    EgProc.MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_CLIENT_NOINFO);
                     return false;
                 }
 
@@ -160,7 +160,7 @@ namespace EgDDEsvr
                 Object objDataType = new Object();
                 if (0 != EgProc.EGAPI.EgTagGetProperty(item, "Type", ref objDataType))
                 {
-                    EgProc.MyTags.SetLastError(0x02000004);
+                    EgProc.MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_TAG_NOEXIST);
                     return PokeResult.NotProcessed;
                 }
 
@@ -512,7 +512,7 @@ namespace EgDDEsvr
                 }
                 else
                 {
-                    EgProc.MyTags.SetLastError(0x02000004);
+                    EgProc.MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_TAG_NOEXIST);
                 }
             }
             else
@@ -546,7 +546,7 @@ namespace EgDDEsvr
             // Format 1 is CF_TEXT; every other clipboard format is refused.
             if (1 != format)
             {
-                EgProc.MyTags.SetLastError(0x02000001);
+                EgProc.MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_FORMAT);
                 return false;
             }
 	        return true;
@@ -555,7 +555,7 @@ namespace EgDDEsvr
         {
             if (topic != EgProc.MyTags.TopicName)
             {
-                EgProc.MyTags.SetLastError(0x02000002);
+                EgProc.MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_TOPICNAME);
                 return false;
             }
 	        return true;
@@ -564,7 +564,7 @@ namespace EgDDEsvr
         {
             if(string.IsNullOrEmpty(item))
             {
-                EgProc.MyTags.SetLastError(0x02000003);
+                EgProc.MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_ITEMNAME);
                 return false;
             }
 	        return true;

@@ -45,7 +45,7 @@ namespace EgDDEsvr
             Run = false;
             Error = false;
             Live = 0;
-            Cycle = 1000;
+            Cycle = EDGECONST.DEFAULT_CYCLE;
             AppName = "";
             TopicName = "";
             DdeClientNum = 0;

@@ -35,7 +35,7 @@ namespace EgDDEsvr
                 {
                     // The platform sends 101 to stop and 102 to start; other message numbers are
                     // ignored and still return 0.
-                    case 0x65:  // 101 Service kills by itself(SIGTERM) 
+                    case (int)EDGECONST.EG_SYSTEM_STATUS.EG_SYSTEM_SHUTDOWN:  // 101 Service kills by itself(SIGTERM) 
                         MyTags.MsgSTOP++;
                         EGAPI.EgTagWrite(EGCONST.TAG_MYSERV_MSG_STOP, (object)MyTags.MsgSTOP);
                         // The main form's close callback is preferred so the whole application
