@@ -2,8 +2,6 @@ using System;
 using System.Timers;
 
 using RTedge;
-using EgDDEsvr;
-using System.Security.Policy;
 
 namespace EgDDEsvr
 {
@@ -28,7 +26,6 @@ namespace EgDDEsvr
         //service_command_function
         public int MsgHandler(string senderName, int messNo, byte[] paramArray)
         {
-            int iRet = 0;
             try
             {
                 switch (messNo)
@@ -37,7 +34,7 @@ namespace EgDDEsvr
                     // ignored and still return 0.
                     case (int)EDGECONST.EG_SYSTEM_STATUS.EG_SYSTEM_SHUTDOWN:  // 101 Service kills by itself(SIGTERM) 
                         MyTags.MsgSTOP++;
-                        EGAPI.EgTagWrite(EGCONST.TAG_MYSERV_MSG_STOP, (object)MyTags.MsgSTOP);
+                        EGAPI.EgTagWrite(EGCONST.TAG_MYSERV_MSG_STOP, MyTags.MsgSTOP);
                         // The main form's close callback is preferred so the whole application
                         // shuts down; without it only the service is stopped here.
                         if (mInstMainClose != null)
@@ -48,7 +45,7 @@ namespace EgDDEsvr
                         break;
                     case 0x66:	// 102 Service runs by itself
                         MyTags.MsgRUN++;
-                        EGAPI.EgTagWrite(EGCONST.TAG_MYSERV_MSG_RUN, (object)MyTags.MsgRUN);
+                        EGAPI.EgTagWrite(EGCONST.TAG_MYSERV_MSG_RUN, MyTags.MsgRUN);
                         StartService();
                         break;
                     default:
@@ -72,7 +69,7 @@ namespace EgDDEsvr
             {
                 ((System.Timers.Timer)source).Stop();
                 MyTags.Live++;
-                EGAPI.EgTagWrite(EGCONST.IND_MYSERV_LIVE, (object)MyTags.Live);
+                EGAPI.EgTagWrite(EGCONST.IND_MYSERV_LIVE, MyTags.Live);
             }
             finally
             {
@@ -95,24 +92,24 @@ namespace EgDDEsvr
                 // Results are ORed, so a nonzero return shows that at least one create failed but
                 // not which one; the type codes match AdviseTagInfo, for example 3 byte, 7 uint,
                 // 10 float.
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_CliNum, (ushort)3, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_ConnectedOpen, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_ConnectedClose, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_WriteReqCount, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_ReadReqCount, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_MoniterReqCount, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_MoniterNum, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_LastErr, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_Live, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_Delay, (ushort)1, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_DelayCount, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_CycleTime, (ushort)10, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_CycleMin, (ushort)10, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_CycleMax, (ushort)10, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_AdviseCount, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_MSG_RUN, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_MSG_STOP, (ushort)7, "", "");
-                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_MSG_Unknown, (ushort)7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_CliNum, 3, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_ConnectedOpen, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_ConnectedClose, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_WriteReqCount, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_ReadReqCount, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_MoniterReqCount, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_MoniterNum, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_DDE_LastErr, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_Live, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_Delay, 1, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_DelayCount, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_CycleTime, 10, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_CycleMin, 10, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_CycleMax, 10, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_READ_AdviseCount, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_MSG_RUN, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_MSG_STOP, 7, "", "");
+                iRet |= EGAPI.EgTagCreateEx(EGCONST.TAG_MYSERV_MSG_Unknown, 7, "", "");
             }
             catch (Exception e)
             {
@@ -131,10 +128,10 @@ namespace EgDDEsvr
                 int iRet = 0;
 
                 // Errors are ORed as in CreateServiceTags.
-                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_STATUS, (object)MyTags.State);
-                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_RUN, (object)MyTags.Run);
-                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_LIVE, (object)MyTags.Live);
-                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_ERROR, (object)MyTags.Error);
+                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_STATUS, MyTags.State);
+                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_RUN, MyTags.Run);
+                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_LIVE, MyTags.Live);
+                iRet |= EGAPI.EgTagWrite(EGCONST.IND_MYSERV_ERROR, MyTags.Error);
                 return iRet;
             }
             catch (Exception e)
@@ -157,8 +154,8 @@ namespace EgDDEsvr
                     // returns -1 before the names are read.
                     if ((uint)value < EDGECONST.MIN_CYCLE)
                     {
-                        MyTags.Cycle = (uint)EDGECONST.DEFAULT_CYCLE;
-                        EGAPI.EgTagWrite(EGCONST.PROP_MYSERV_CYCLE, (object)MyTags.Cycle);
+                        MyTags.Cycle = EDGECONST.DEFAULT_CYCLE;
+                        EGAPI.EgTagWrite(EGCONST.PROP_MYSERV_CYCLE, MyTags.Cycle);
                         edge_FW._C_EgFW_PrintLog(EGAPI.EGFW.ServiceRealName, edge_FW.EG_LOG_WRN, string.Format("{0} out of range value. Tag was generated by default. ", EGCONST.PROP_MYSERV_CYCLE));
                         MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_CYCLE);
                     }
@@ -167,10 +164,10 @@ namespace EgDDEsvr
                 }
                 else
                 {
-                    MyTags.Cycle = (uint)EDGECONST.DEFAULT_CYCLE;
+                    MyTags.Cycle = EDGECONST.DEFAULT_CYCLE;
                     // The cycle tag is created as type 7 (uint) so a later read unboxes as uint.
-                    EGAPI.EgTagCreateEx(EGCONST.PROP_MYSERV_CYCLE, (ushort)7, "", "");
-                    EGAPI.EgTagWrite(EGCONST.PROP_MYSERV_CYCLE, (object)MyTags.Cycle);
+                    EGAPI.EgTagCreateEx(EGCONST.PROP_MYSERV_CYCLE, 7, "", "");
+                    EGAPI.EgTagWrite(EGCONST.PROP_MYSERV_CYCLE, MyTags.Cycle);
                     edge_FW._C_EgFW_PrintLog(EGAPI.EGFW.ServiceRealName, edge_FW.EG_LOG_WRN, string.Format("{0} tag not exist. Tag was generated by default. ", EGCONST.PROP_MYSERV_CYCLE));
                     MyTags.SetLastError(EDGECONST.ERR_EGDDESVR_CYCLE);
                 }
@@ -189,7 +186,7 @@ namespace EgDDEsvr
                 else
                 {
                     MyTags.AppName = EGCONST.SERVICENAME;
-                    EGAPI.EgTagCreateEx(EGCONST.PROP_MYSERV_APPNAME, (ushort)1, MyTags.AppName, "");
+                    EGAPI.EgTagCreateEx(EGCONST.PROP_MYSERV_APPNAME, 1, MyTags.AppName, "");
                     edge_FW._C_EgFW_PrintLog(EGAPI.EGFW.ServiceName, edge_FW.EG_LOG_WRN, string.Format("{0} tag not exist. Tag was generated by default. ", EGCONST.PROP_MYSERV_APPNAME));
                 }
 
@@ -207,10 +204,10 @@ namespace EgDDEsvr
                 else
                 {
                     MyTags.TopicName = EDGECONST.DEFAULT_TOPICNAME;
-                    EGAPI.EgTagCreateEx(EGCONST.PROP_MYSERV_TOPICNAME, (ushort)1, MyTags.TopicName, "");
+                    EGAPI.EgTagCreateEx(EGCONST.PROP_MYSERV_TOPICNAME, 1, MyTags.TopicName, "");
                     // The topic tag is written after creation as well, while the app name tag
                     // relies on its create call alone.
-                    EGAPI.EgTagWrite(EGCONST.PROP_MYSERV_TOPICNAME, (object)MyTags.TopicName);
+                    EGAPI.EgTagWrite(EGCONST.PROP_MYSERV_TOPICNAME, MyTags.TopicName);
                     edge_FW._C_EgFW_PrintLog(EGAPI.EGFW.ServiceName, edge_FW.EG_LOG_WRN, string.Format("{0} tag not exist. Tag was generated by default. ", EGCONST.PROP_MYSERV_TOPICNAME));
                 }
 
@@ -253,12 +250,11 @@ namespace EgDDEsvr
                 int iRet = 0;
 
                 LOG("[LOG] Start " + EGCONST.SERVICENAME + " Service");
-                edge_API.EDGECONFIG edgeConfig = new edge_API.EDGECONFIG();
 
                 // The default config is copied so the message handler can be attached before
                 // EgInit.
-                edgeConfig = EGAPI.EDGE_CONFIG_DEFAULT;
-                edgeConfig.mInstMessFunc = (edge_API.InstanceMessageHandler)MsgHandler;
+                edge_API.EDGECONFIG edgeConfig = EGAPI.EDGE_CONFIG_DEFAULT;
+                edgeConfig.mInstMessFunc = MsgHandler;
                 iRet = EGAPI.EgInit(edgeConfig);
                 if (iRet != 0)
                 {
@@ -338,10 +334,8 @@ namespace EgDDEsvr
 
         public int SendMyMbox(int inMsgNo)
         {
-            int iRet = 0;
-
             // Sends to this service's own mailbox, with the same name as both sender and receiver.
-            iRet = EGAPI.EgMailboxSend(EGAPI.EGFW.ServiceMboxName, EGAPI.EGFW.ServiceMboxName, inMsgNo);
+            int iRet = EGAPI.EgMailboxSend(EGAPI.EGFW.ServiceMboxName, EGAPI.EGFW.ServiceMboxName, inMsgNo);
             edge_FW._C_EgFW_PrintLog(EGAPI.EGFW.ServiceRealName, edge_FW.EG_LOG_DBG, "EgMailboxSend " + inMsgNo.ToString());
             return iRet;
         }
