@@ -36,9 +36,9 @@ namespace EgDDEsvr
 
 
         //タグ登録
-        public MYTAG(RTedge.edge_API egProc, EDGECONST egConst)
+        public MYTAG(RTedge.edge_API egAPI, EDGECONST egConst)
         {
-            _egAPI = egProc;
+            _egAPI = egAPI;
             _egConst = egConst;
 
             State = (Byte)EDGECONST.EG_PROC_STATUS.EG_PROC_INIT;
